@@ -1,0 +1,32 @@
+using System.Configuration;
+using System.Data.SqlClient;
+
+namespace MyHRDAL
+{
+    /// <summary>
+    /// 数据访问
+    /// </summary>
+    public class THRDAL
+    {
+        /// <summary>
+        /// 配置文件中名为ConnectionString的连接字符串
+        /// </summary>
+        public static string GetConnectString2()
+        {
+            return ConfigurationManager.ConnectionStrings["ConnectionString"].ConnectionString;
+        }
+
+        /// <summary>
+        /// 执行SQL，返回第一行第一列
+        /// </summary>
+        public object ExecuteScalar(string sql)
+        {
+            using (SqlConnection conn = new SqlConnection(GetConnectString2()))
+            using (SqlCommand cmd = new SqlCommand(sql, conn))
+            {
+                conn.Open();
+                return cmd.ExecuteScalar();
+            }
+        }
+    }
+}
