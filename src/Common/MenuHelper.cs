@@ -135,8 +135,8 @@ namespace WxHelper.Common
         /// </summary>
         public string QueryMenu()
         {
-            // This request has the same shape as DeleteMenu. The menu JSON in the response reaches
-            // the caller only through MsgHelper.GetMsgResult.
+            // This request has the same shape as DeleteMenu. MsgHelper.GetMsgResult hands a success
+            // reply, which carries the menu, to the caller as JSON.
             string url = $"https://qyapi.weixin.qq.com/cgi-bin/menu/get?access_token={AccessToken}&agentid={agentid}";
             HttpHelper http = new HttpHelper(null);
             HttpItem item = new HttpItem()

@@ -9,18 +9,19 @@ namespace WxHelper.Common
   public  class MsgHelper
     {
       /// <summary>
-      /// Returns the reply itself when it has no errcode, so such a reply reaches the caller as raw
-      /// JSON. Any reply with an errcode, including "0", comes back as text instead, and callers
-      /// must tell the two forms apart.
+      /// Returns the reply itself when it has no errcode, or when it is a success (errcode "0")
+      /// that carries data besides errcode and errmsg, so such a reply reaches the caller as raw
+      /// JSON. A bare success, a reply with invaliduser and an error come back as text instead,
+      /// and callers must tell the two forms apart.
       /// </summary>
       public static string GetMsgResult(string msg)
       {
           WxHelper.Model.SystemMsg sm = new Model.SystemMsg();
           sm=JSONHelper.ParseFormJson<Model.SystemMsg>(msg);
           // errcode is tested against null, so a missing field and a present one behave
-          // differently. "0" is not null, so it becomes "请求成功" below and the rest of the payload
-          // is dropped.
-          if (sm.errcode == null)
+          // differently. A "0" reply with data of its own is returned whole; a bare "0" becomes
+          // "请求成功" below.
+          if (sm.errcode == null || (sm.errcode == "0" && sm.invaliduser == null && Newtonsoft.Json.Linq.JObject.Parse(msg).Count > 2))
           {
               return msg;
           }

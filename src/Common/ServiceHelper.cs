@@ -17,6 +17,11 @@ namespace WxHelper.Common
     {
       #region 2.企业号代开发API
       /// <summary>
+      /// 套件的suite_access_token，即get_suite_token返回的
+      /// </summary>
+      public string AccessToken { get; set; }
+
+      /// <summary>
       ///  文档参考：https://qyapi.weixin.qq.com/cgi-bin/service/get_suite_token
       /// </summary>
       /// <param name="data"></param>
@@ -33,8 +38,8 @@ namespace WxHelper.Common
               Method = "POST",
               Postdata = data
           };
-          // Html is the raw response body. A reply without errcode comes back as JSON and one with
-          // errcode comes back as Chinese text, so callers reading the token must check which they
+          // Html is the raw response body. A success reply carrying the token comes back as JSON and
+          // an error comes back as Chinese text, so callers reading the token must check which they
           // got.
           string html = h.GetHtml(item).Html;
           return MsgHelper.GetMsgResult(html);
@@ -47,7 +52,7 @@ namespace WxHelper.Common
       /// <returns></returns>
        public string get_pre_auth_code(string data)
       {
-          string url = string.Format("https://qyapi.weixin.qq.com/cgi-bin/service/get_pre_auth_code?suite_access_token={0}", "");
+          string url = string.Format("https://qyapi.weixin.qq.com/cgi-bin/service/get_pre_auth_code?suite_access_token={0}", AccessToken);
           HttpHelper h = new HttpHelper();
           HttpItem item = new HttpItem()
           {
@@ -67,7 +72,7 @@ namespace WxHelper.Common
       /// <returns></returns>
        public string get_permanent_code(string data)
       {
-          string url = string.Format("https://qyapi.weixin.qq.com/cgi-bin/service/get_permanent_code?suite_access_token={0}", "");
+          string url = string.Format("https://qyapi.weixin.qq.com/cgi-bin/service/get_permanent_code?suite_access_token={0}", AccessToken);
           HttpHelper h = new HttpHelper();
           HttpItem item = new HttpItem()
           {

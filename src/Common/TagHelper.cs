@@ -4,7 +4,8 @@ namespace WxHelper.Common
 {
    /// <summary>
    /// Tag API calls sharing one stored access token. Each returns MsgHelper.GetMsgResult output:
-   /// raw JSON when the reply has no errcode, otherwise text, where errcode "0" becomes "请求成功".
+   /// raw JSON when the reply has no errcode or is a success carrying data, otherwise text, where
+   /// a bare errcode "0" becomes "请求成功".
    /// </summary>
    public class TagHelper
     {
@@ -109,8 +110,8 @@ namespace WxHelper.Common
               Method = "GET",
           };
           string html = h.GetHtml(item).Html;
-          // If the reply carries an errcode, even "0", the member list is replaced by text. The
-          // JSON is returned only when errcode is absent.
+          // A success reply carries the member list, so the JSON is returned; an error becomes
+          // text.
           return MsgHelper.GetMsgResult(html);
       }
 
@@ -171,7 +172,7 @@ namespace WxHelper.Common
               
           };
           string html = h.GetHtml(item).Html;
-          // As with GetTag, the tag list comes back only when the reply has no errcode.
+          // As with GetTag, a success reply comes back as the tag list JSON.
           return MsgHelper.GetMsgResult(html);
       }
 
