@@ -64,11 +64,11 @@ namespace WxHelper.Tests
         }
 
         [Fact]
-        public void SignInByOAuth2GivesTheUserId()
+        public async System.Threading.Tasks.Task SignInByOAuth2GivesTheUserId()
         {
             string id = NewMember();
             string url = new OAuth2Helper().OAuch2("https://hr.example.com/wx/login?from=menu", Common.Common.GetCorpId());
-            var reply = Client.GetAsync(url.Replace("#wechat_redirect", "&userid=" + id + "#wechat_redirect")).Result;
+            var reply = await Client.GetAsync(url.Replace("#wechat_redirect", "&userid=" + id + "#wechat_redirect"));
             Assert.Equal(HttpStatusCode.Found, reply.StatusCode);
             string location = reply.Headers.Location.ToString();
             Assert.StartsWith("https://hr.example.com/wx/login?from=menu&code=", location);
