@@ -17,10 +17,9 @@ namespace WxHelper.Tests
     {
         private static string UploadCsv<T>(string fileName, IList<T> rows) where T : class, new()
         {
-            string folder = MyHRBLL.Pub.WebParams.GetParamValueByName("ResourcePathWX") + "TempFile/";
-            Directory.CreateDirectory(folder);
+            string path = Stand.TempFile(fileName);
             Assert.True(CsvHelper.SaveAsCSV(fileName, rows));
-            return Upload(fileName, File.ReadAllBytes(folder + fileName));
+            return Upload(fileName, File.ReadAllBytes(path));
         }
 
         private static T Result<T>(AsynHelper asyn, string jobReply, string proxyAddress = "")

@@ -49,11 +49,10 @@ namespace WxHelper.Tests
 
         private static string Export<T>(string fileName, IList<T> list) where T : class, new()
         {
-            string folder = MyHRBLL.Pub.WebParams.GetParamValueByName("ResourcePathWX") + "TempFile/";
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(folder + fileName, "old");
+            string path = Stand.TempFile(fileName);
+            File.WriteAllText(path, "old");
             Assert.True(CsvHelper.SaveAsCSV(fileName, list));
-            return File.ReadAllText(folder + fileName);
+            return File.ReadAllText(path);
         }
 
         [Fact]

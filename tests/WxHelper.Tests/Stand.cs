@@ -44,6 +44,14 @@ namespace WxHelper.Tests
             return (string)J(Client.PostAsync(url, form).Result.Content.ReadAsStringAsync().Result)["media_id"];
         }
 
+        /// <summary>Where CsvHelper writes fileName: the ResourcePathWX setting's TempFile/ folder, made here as the HR program's install has it.</summary>
+        internal static string TempFile(string fileName)
+        {
+            string folder = MyHRBLL.Pub.WebParams.GetParamValueByName("ResourcePathWX") + "TempFile/";
+            System.IO.Directory.CreateDirectory(folder);
+            return folder + fileName;
+        }
+
         internal static string NewMember(string name = "张三")
         {
             string userid = "u" + Guid.NewGuid().ToString("N").Substring(0, 10);
