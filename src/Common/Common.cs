@@ -72,7 +72,7 @@ namespace WxHelper.Common
             string appSecret = string.Empty;
             if (agentId==null)
             {
-                appSecret = GetAppSecret(agentId);
+                appSecret = new MyHRDAL.THRDAL().ExecuteScalar("select agentSecret from weixin_basic").ToString();
             }
             else
             {
