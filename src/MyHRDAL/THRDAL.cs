@@ -1,5 +1,4 @@
 using System.Configuration;
-using System.Data.SqlClient;
 
 namespace MyHRDAL
 {
@@ -21,12 +20,7 @@ namespace MyHRDAL
         /// </summary>
         public object ExecuteScalar(string sql)
         {
-            using (SqlConnection conn = new SqlConnection(GetConnectString2()))
-            using (SqlCommand cmd = new SqlCommand(sql, conn))
-            {
-                conn.Open();
-                return cmd.ExecuteScalar();
-            }
+            return WxHelper.Common.SQLHelper.ExecuteScalar(sql);
         }
     }
 }
