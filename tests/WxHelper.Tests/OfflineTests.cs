@@ -78,8 +78,8 @@ namespace WxHelper.Tests
             });
             Assert.Equal("部门名称,部门ID,父部门ID,排序" + Environment.NewLine + "人事部,2,1,0" + Environment.NewLine, depts);
 
-            string staff = Export("staff.csv", new List<Staff> { new Staff { Id = 7, Name = "a", Pay = 12.34m }, new Staff { Name = "b" } });
-            Assert.Equal("Name,Pay" + Environment.NewLine + "a,12.3" + Environment.NewLine + "b," + Environment.NewLine, staff);
+            string staff = Export("staff.csv", new List<Staff> { new Staff { Id = 7, Name = "a \"b\"", Pay = 12.34m }, new Staff { Name = "c\nd" } });
+            Assert.Equal("Name,Pay" + Environment.NewLine + "\"a \"\"b\"\"\",12.34" + Environment.NewLine + "\"c\nd\",0" + Environment.NewLine, staff);
         }
 
         [Fact]

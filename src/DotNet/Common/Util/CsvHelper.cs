@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text;
@@ -63,9 +64,9 @@ namespace DotNet.Common.Util
                                     object objVal = proper.GetValue(item, null);
                                     // Null becomes an empty cell; every value is trimmed.
                                     string strVal = (objVal == null ? string.Empty : objVal).ToString().Trim();
-                                    // Only values containing a comma are quoted, and only then are
-                                    // inner quotes doubled.
-                                    if (strVal.IndexOf(',') != -1)
+                                    // Values containing a comma, a quote or a line break are quoted,
+                                    // and inner quotes doubled.
+                                    if (strVal.IndexOfAny(new[] { ',', '"', '\r', '\n' }) != -1)
                                     {
                                         strVal = '\"' + strVal.Replace("\"", "\"\"") + '\"';
                                     }
@@ -73,31 +74,31 @@ namespace DotNet.Common.Util
                                     if (!string.IsNullOrEmpty(strVal))
                                     {
                                         Type type = proper.PropertyType;
-                                        // Numeric types keep at most one decimal place: 12.34
-                                        // gives 12.3, 0.5 gives .5, and 0 gives an empty cell.
+                                        // Numeric types are written in full from the value, with '.'
+                                        // as the decimal point in any culture: 12.34 gives 12.34, 0 gives 0.
                                         if (type.Equals(typeof(decimal?)))
                                         {
-                                            strVal = decimal.Parse(strVal).ToString("#.#");
+                                            strVal = ((decimal)objVal).ToString(CultureInfo.InvariantCulture);
                                         }
                                         else if (type.Equals(typeof(decimal)))
                                         {
-                                            strVal = decimal.Parse(strVal).ToString("#.#");
+                                            strVal = ((decimal)objVal).ToString(CultureInfo.InvariantCulture);
                                         }
                                         else if (type.Equals(typeof(double?)))
                                         {
-                                            strVal = double.Parse(strVal).ToString("#.#");
+                                            strVal = ((double)objVal).ToString(CultureInfo.InvariantCulture);
                                         }
                                         else if (type.Equals(typeof(double)))
                                         {
-                                            strVal = double.Parse(strVal).ToString("#.#");
+                                            strVal = ((double)objVal).ToString(CultureInfo.InvariantCulture);
                                         }
                                         else if (type.Equals(typeof(float?)))
                                         {
-                                            strVal = float.Parse(strVal).ToString("#.#");
+                                            strVal = ((float)objVal).ToString(CultureInfo.InvariantCulture);
                                         }
                                         else if (type.Equals(typeof(float)))
                                         {
-                                            strVal = float.Parse(strVal).ToString("#.#");
+                                            strVal = ((float)objVal).ToString(CultureInfo.InvariantCulture);
                                         }
                                     }
                                     strline += (strVal + ',');
