@@ -139,7 +139,7 @@ namespace WxHelper.Common
         {
             try
             {
-                string Url = @"^http(s)?://([\w-]+\.)+[\w-]+(/[\w- ./?%&=]*)?$";
+                string Url = @"^http(s)?://([\w-]+\.)*[\w-]+(:\d+)?(/[\w- ./?%&=]*)?$";
                 return Regex.IsMatch(str, Url);
             }
             catch

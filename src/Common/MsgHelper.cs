@@ -30,7 +30,7 @@ namespace WxHelper.Common
           // appended. The appended text makes errmsg non-empty, so the fallback below is skipped
           // even for a code GetMsg does not know. An unknown code with "u1|u2" gives
           // ",以下人员发送失败：u1,u2原因：" followed by errmsg.
-          if (sm.invaliduser != null)
+          if (!string.IsNullOrEmpty(sm.invaliduser))
           {
               errmsg += ",以下人员发送失败：" + sm.invaliduser.Replace("|", ",")+"原因："+sm.errmsg;
           }
@@ -140,7 +140,7 @@ namespace WxHelper.Common
                   msg = "不合法的子菜单按钮名字长度";
                   break;
               case "40026":
-                  msg = "不合法的子菜单按钮名字长度";
+                  msg = "不合法的子菜单按钮KEY长度";
                   break;
               case "40027":
                   msg = "不合法的子菜单按钮URL长度";

@@ -18,7 +18,7 @@ namespace WxHelper.Common
           // MessageTo goes to To.Add, which also accepts several comma-separated addresses, and a
           // malformed one throws here, outside the try. No Port is set, so SmtpClient uses its
           // default, 25.
-          MailMessage message = new MailMessage();
+          using MailMessage message = new MailMessage();
 
           message.From = MessageFrom;
           message.BodyEncoding = System.Text.Encoding.UTF8;
@@ -35,7 +35,7 @@ namespace WxHelper.Common
           NetworkCredential myCredential = new NetworkCredential();
           myCredential.UserName = "sender@mail.example";//当前发件人
           myCredential.Password = "YOUR_MAIL_PASSWORD";//当前发件人邮箱的密码
-          SmtpClient client = new SmtpClient();
+          using SmtpClient client = new SmtpClient();
           // Order matters: setting UseDefaultCredentials replaces Credentials, so it must run
           // before the custom credential is assigned below.
           client.UseDefaultCredentials = true;
@@ -62,7 +62,7 @@ namespace WxHelper.Common
       {
           try
           {
-              MailMessage msg = new MailMessage();//创建消息对象
+              using MailMessage msg = new MailMessage();//创建消息对象
               MailAddress m = new MailAddress("sender@mail.example");//发送者
               MailAddress c = new MailAddress("cc@mail.example");//抄送   
               msg.From = m;//邮件发送者  
@@ -73,7 +73,7 @@ namespace WxHelper.Common
               msg.BodyEncoding = System.Text.Encoding.UTF8;//邮件体编码设置
               msg.DeliveryNotificationOptions = DeliveryNotificationOptions.OnSuccess;
               msg.CC.Add(c);//把抄送地址添加到消息对象中
-               SmtpClient client = new SmtpClient();
+               using SmtpClient client = new SmtpClient();
               NetworkCredential myCredential = new NetworkCredential();
               myCredential.UserName = "user@mail.example";//当前发件人
               myCredential.Password = "YOUR_MAIL_PASSWORD";//当前发件人邮箱的密码

@@ -16,11 +16,11 @@ namespace MyHRDAL
         }
 
         /// <summary>
-        /// 执行SQL，返回第一行第一列
+        /// 执行SQL（可带参数），返回第一行第一列
         /// </summary>
-        public object ExecuteScalar(string sql)
+        public object ExecuteScalar(string sql, params System.Data.SqlClient.SqlParameter[] parameters)
         {
-            return WxHelper.Common.SQLHelper.ExecuteScalar(sql);
+            return WxHelper.Common.SQLHelper.ExecuteScalar(sql, parameters);
         }
     }
 }

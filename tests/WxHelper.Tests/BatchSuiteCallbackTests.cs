@@ -2,6 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using DotNet.Common.Util;
 using Newtonsoft.Json.Linq;
 using WxHelper.Common;
@@ -25,6 +29,25 @@ namespace WxHelper.Tests
         private static T Result<T>(AsynHelper asyn, string jobReply, string proxyAddress = "")
         {
             return JSONHelper.ParseFormJson<T>(asyn.Getresult(JSONHelper.ParseFormJson<AsynCallbackMsg>(jobReply).jobid, proxyAddress));
+        }
+
+        /// <summary>Calls through a proxy listening on localhost (a host name without a dot, and a port) and returns the path it was asked for.</summary>
+        private static string ThroughLocalProxy(Func<int, string> call)
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            using HttpListener proxy = new HttpListener();
+            proxy.Prefixes.Add("http://localhost:" + port + "/");
+            proxy.Start();
+            Task<HttpListenerContext> asked = proxy.GetContextAsync();
+            Task<string> reply = Task.Run(() => call(port));
+            Assert.True(asked.Wait(TimeSpan.FromSeconds(10)), "the proxy was not used");
+            asked.Result.Response.OutputStream.Write(Encoding.UTF8.GetBytes("{\"errcode\":0,\"errmsg\":\"ok\",\"jobid\":\"proxied\"}"));
+            asked.Result.Response.Close();
+            Assert.Contains("proxied", reply.Result);
+            return asked.Result.Request.Url.AbsolutePath;
         }
 
         [Fact]
@@ -57,6 +80,7 @@ namespace WxHelper.Tests
             string proxy = "https://qyapi.weixin.qq.com/";
             Assert.Equal("replace_user", Result<GetresultInfo>(asyn, asyn.Replaceuser(JSONHelper.GetJson(new AsynUser { media_id = media }), proxy), proxy).type);
             Assert.Equal(new[] { b }, UserIds(users.GetList("1", "1", "0")));
+            Assert.Equal("/cgi-bin/batch/replaceuser", ThroughLocalProxy(port => asyn.Replaceuser("{}", "http://localhost:" + port)));
             Assert.Equal(40007, (int)J(asyn.Syncuser(JSONHelper.GetJson(new AsynUser { media_id = "no-such-media" })))["errcode"]);
         }
 

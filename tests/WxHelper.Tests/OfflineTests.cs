@@ -34,6 +34,7 @@ namespace WxHelper.Tests
             Assert.Equal("server text", MsgHelper.GetMsgResult("{\"errcode\":99999,\"errmsg\":\"server text\"}"));
             Assert.Equal("请求成功,以下人员发送失败：u1,u2原因：ok",
                 MsgHelper.GetMsgResult("{\"errcode\":0,\"errmsg\":\"ok\",\"invaliduser\":\"u1|u2\"}"));
+            Assert.Equal("请求成功", MsgHelper.GetMsgResult("{\"errcode\":0,\"errmsg\":\"ok\",\"invaliduser\":\"\"}"));
             string noErrcode = "{\"ticket\":\"t\"}";
             Assert.Equal(noErrcode, MsgHelper.GetMsgResult(noErrcode));
             string withData = "{\"errcode\":0,\"errmsg\":\"ok\",\"taglist\":[{\"tagid\":1,\"tagname\":\"a\"}]}";

@@ -25,6 +25,7 @@ namespace WxHelper.Tests
             Assert.Equal(0, (int)J(WeiXinJsHelper.Create(token).Get_jsapi_ticket())["errcode"]);
             Assert.False(string.IsNullOrEmpty(Common.Common.GetToken()));
             Assert.NotNull(J(TagHelper.Create().ListTag())["taglist"]);
+            Assert.Equal("stub-contacts-secret", Common.Common.GetAppSecret("stub-contacts-secret"));
 
             DBHelp.ExecuteNonQuery("INSERT INTO [WeiXin_Agent] ([ID], [AgentID], [Secret]) VALUES (9, 1000009, 'revoked-secret')");
             ErrorJsonResultException ex = Assert.Throws<ErrorJsonResultException>(() => Common.Common.GetToken("1000009"));
