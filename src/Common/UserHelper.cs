@@ -39,7 +39,7 @@ namespace WxHelper.Common
                 PostEncoding = Encoding.UTF8,
                 Method = "POST"
             };
-            return http.GetHtml(item).Html; ;
+            return http.GetHtml(item).Html;
         }
 
         public GetUserInfoResult GetUserInfo(string code)
@@ -63,7 +63,7 @@ namespace WxHelper.Common
                 Method = "POST",
                 Postdata = data,
             };
-            return http.GetHtml(item).Html; ;
+            return http.GetHtml(item).Html;
         }
 
         
@@ -78,7 +78,7 @@ namespace WxHelper.Common
                 Method = "POST",
                 Postdata = data,
             };
-            return http.GetHtml(item).Html; ;
+            return http.GetHtml(item).Html;
         }
 
         
@@ -93,7 +93,7 @@ namespace WxHelper.Common
                 PostEncoding = Encoding.UTF8,
                 Method = "GET"
             };
-            return http.GetHtml(item).Html; ;
+            return http.GetHtml(item).Html;
         }
 
         
@@ -110,7 +110,7 @@ namespace WxHelper.Common
                 PostEncoding = Encoding.UTF8,
                 Method = "GET"
             };
-            return http.GetHtml(item).Html; ;
+            return http.GetHtml(item).Html;
         }
 
         
@@ -130,7 +130,7 @@ namespace WxHelper.Common
                 PostEncoding = Encoding.UTF8,
                 Method = "Get"
             };
-            return http.GetHtml(item).Html; ;
+            return http.GetHtml(item).Html;
         }
 
         
@@ -144,7 +144,7 @@ namespace WxHelper.Common
                 PostEncoding = Encoding.UTF8,
                 Method = "Get"
             };
-            return http.GetHtml(item).Html; ;
+            return http.GetHtml(item).Html;
         }
 
 
@@ -164,7 +164,7 @@ namespace WxHelper.Common
                 Method = "POST",
                 Postdata = data,
             };
-            return http.GetHtml(item).Html; ;
+            return http.GetHtml(item).Html;
         }
 
         
@@ -181,7 +181,7 @@ namespace WxHelper.Common
                 Method = "POST",
                 Postdata = data,
             };
-            return http.GetHtml(item).Html; ;
+            return http.GetHtml(item).Html;
         }
     }
 

@@ -34,7 +34,7 @@ namespace WxHelper.Common
                 PostEncoding = Encoding.UTF8,     //编码格式（utf-8,gb2312,gbk）  可选项 默认类容中有设置  
                 Method = "GET",//URL     可选项 默认为Get 
             };
-            return http.GetHtml(item).Html; ;
+            return http.GetHtml(item).Html;
 
         }
 
@@ -53,7 +53,7 @@ namespace WxHelper.Common
                 PostEncoding = Encoding.UTF8,     //编码格式（utf-8,gb2312,gbk）  可选项 默认类容中有设置  
                 Method = "GET",//URL     可选项 默认为Get 
             };
-            return http.GetHtml(item).Html; ;
+            return http.GetHtml(item).Html;
 
         }
 
