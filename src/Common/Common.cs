@@ -155,13 +155,13 @@ namespace WxHelper.Common
         public static int ExecuteNonQuery(string sqlStr)
         {
             int i = 0;
-            using (SqlConnection tran = new SqlConnection(connString))
+            using (SqlConnection conn = new SqlConnection(connString))
             {
-                SqlCommand SqlCmd = new SqlCommand(sqlStr, tran);
+                SqlCommand SqlCmd = new SqlCommand(sqlStr, conn);
                 try
                 {
-                    if (tran.State != ConnectionState.Open)
-                        tran.Open();
+                    if (conn.State != ConnectionState.Open)
+                        conn.Open();
                     i = SqlCmd.ExecuteNonQuery();
                 }
                 catch (Exception ex)
@@ -171,9 +171,9 @@ namespace WxHelper.Common
                 }
                 finally
                 {
-                    if (tran.State != ConnectionState.Closed)
+                    if (conn.State != ConnectionState.Closed)
                     {
-                        tran.Close();
+                        conn.Close();
                     }
                 }
                 return i;
@@ -309,13 +309,13 @@ namespace WxHelper.Common
         {
 
             DataSet ds = new DataSet();
-            using (SqlConnection tran = new SqlConnection(connString))
+            using (SqlConnection conn = new SqlConnection(connString))
             {
-                SqlDataAdapter sda = new SqlDataAdapter(sqlString, tran);
+                SqlDataAdapter sda = new SqlDataAdapter(sqlString, conn);
                 try
                 {
-                    if (tran.State != ConnectionState.Open)
-                        tran.Open();
+                    if (conn.State != ConnectionState.Open)
+                        conn.Open();
                     sda.Fill(ds, "dataset");
                 }
                 catch (Exception ex)
@@ -325,9 +325,9 @@ namespace WxHelper.Common
                 }
                 finally
                 {
-                    if (tran.State != ConnectionState.Closed)
+                    if (conn.State != ConnectionState.Closed)
                     {
-                        tran.Close();
+                        conn.Close();
                     }
                 }
                 return ds;
@@ -370,9 +370,9 @@ namespace WxHelper.Common
         public static DataSet Query(string sqlString, bool isProc, SqlParameter[] parameter)
         {
             DataSet ds = new DataSet();
-            using (SqlConnection tran = new SqlConnection(connString))
+            using (SqlConnection conn = new SqlConnection(connString))
             {
-                SqlCommand sqlcommand = new SqlCommand(sqlString, tran);
+                SqlCommand sqlcommand = new SqlCommand(sqlString, conn);
                 if (isProc)
                 {
                     sqlcommand.CommandType = CommandType.StoredProcedure;
@@ -388,8 +388,8 @@ namespace WxHelper.Common
                 SqlDataAdapter sda = new SqlDataAdapter(sqlcommand);
                 try
                 {
-                    if (tran.State != ConnectionState.Open)
-                        tran.Open();
+                    if (conn.State != ConnectionState.Open)
+                        conn.Open();
                     sda.Fill(ds, "dataset");
                 }
                 catch (Exception ex)
@@ -399,9 +399,9 @@ namespace WxHelper.Common
                 }
                 finally
                 {
-                    if (tran.State != ConnectionState.Closed)
+                    if (conn.State != ConnectionState.Closed)
                     {
-                        tran.Close();
+                        conn.Close();
                     }
                 }
                 return ds;
@@ -457,15 +457,15 @@ namespace WxHelper.Common
         #region 查询语句#执行SQL#返回object#无参
         public static object GetSingle(string sqlString)
         {
-            using (SqlConnection tran = new SqlConnection(connString))
+            using (SqlConnection conn = new SqlConnection(connString))
             {
-                using (SqlCommand cmd = new SqlCommand(sqlString, tran))
+                using (SqlCommand cmd = new SqlCommand(sqlString, conn))
                 {
                     object obj = null;
                     try
                     {
-                        if (tran.State != ConnectionState.Open)
-                            tran.Open();
+                        if (conn.State != ConnectionState.Open)
+                            conn.Open();
                         obj = cmd.ExecuteScalar();
                         if ((object.Equals(obj, null)) || (object.Equals(obj, DBNull.Value)))
                         {
@@ -479,9 +479,9 @@ namespace WxHelper.Common
                     }
                     finally
                     {
-                        if (tran.State != ConnectionState.Closed)
+                        if (conn.State != ConnectionState.Closed)
                         {
-                            tran.Close();
+                            conn.Close();
                         }
                     }
                     return obj;
@@ -523,9 +523,9 @@ namespace WxHelper.Common
         }
         public static object GetSingle(string sqlString, bool isProc, SqlParameter[] patameter)
         {
-            using (SqlConnection tran = new SqlConnection(connString))
+            using (SqlConnection conn = new SqlConnection(connString))
             {
-                using (SqlCommand cmd = new SqlCommand(sqlString, tran))
+                using (SqlCommand cmd = new SqlCommand(sqlString, conn))
                 {
                     if (isProc)
                     {
@@ -543,8 +543,8 @@ namespace WxHelper.Common
                     object obj = null;
                     try
                     {
-                        if (tran.State != ConnectionState.Open)
-                            tran.Open();
+                        if (conn.State != ConnectionState.Open)
+                            conn.Open();
                         obj = cmd.ExecuteScalar();
                         if ((object.Equals(obj, null)) || (object.Equals(obj, DBNull.Value)))
                         {
@@ -558,9 +558,9 @@ namespace WxHelper.Common
                     }
                     finally
                     {
-                        if (tran.State != ConnectionState.Closed)
+                        if (conn.State != ConnectionState.Closed)
                         {
-                            tran.Close();
+                            conn.Close();
                         }
                     }
                     return obj;
