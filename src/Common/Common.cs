@@ -37,8 +37,8 @@ namespace WxHelper.Common
         public static string GetAppSecret(string agentSecret)
         {
             MyHRDAL.THRDAL ts = new MyHRDAL.THRDAL();
-            string agentId = "select agentSecret from weixin_basic where agentSecret=@agentSecret";
-            string Secret = ts.ExecuteScalar(agentId, new SqlParameter("@agentSecret", (object)agentSecret ?? DBNull.Value)).ToString();
+            string sql = "select agentSecret from weixin_basic where agentSecret=@agentSecret";
+            string Secret = ts.ExecuteScalar(sql, new SqlParameter("@agentSecret", (object)agentSecret ?? DBNull.Value)).ToString();
             return Secret;
         }
         /// <summary>
