@@ -20,12 +20,11 @@ namespace WxHelper.Common
         /// </summary>
         public static MenuHelper Create(int agentid, string accessToken = null)
         {
-            var jsonObj = new MenuHelper
+            return new MenuHelper
             {
                 AccessToken = accessToken ?? Common.GetToken(agentid.ToString()),
                 agentid = agentid
             };
-            return jsonObj;
         }
         /// <summary>
         /// 自定义菜单创建接口

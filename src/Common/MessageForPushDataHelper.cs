@@ -14,11 +14,10 @@ namespace WxHelper.Common
         /// </summary>
         public static MessageForPushDataHelper Create(string aid = null, string accessToken = null)
         {
-            var jsonObj = new MessageForPushDataHelper
+            return new MessageForPushDataHelper
             {
                 AccessToken = accessToken ?? Common.GetToken(aid)
             };
-            return jsonObj;
         }
         /// <summary>
         /// API文档：http://work.weixin.qq.com/api/doc#10167

@@ -28,8 +28,7 @@ namespace WxHelper.Common
               scope = "snsapi_base",
               state = ""
           };
-          OAuth2Helper o = new OAuth2Helper();
-          return o.Create(oh);
+          return Create(oh);
       }
 
     }

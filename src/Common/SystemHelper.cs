@@ -109,7 +109,7 @@ namespace WxHelper.Common
       {
           // ID, when given, must be a base-10 integer string, or Convert.ToInt32 throws
           // FormatException. When accessToken is null, Common.GetToken(ID) runs here, at creation.
-          SystemHelper stv = new SystemHelper()
+          return new SystemHelper()
           {
              EncodingAESKey=ID==null?"":Common.GetEncodingAESKey(Convert.ToInt32(ID)),
              //如果注意执行某个操作先判断 accessToken是否为null，如果不为null调用Common.GetToken(ID),ID也为null，ID为null返回就是应用管理员的token
@@ -120,7 +120,6 @@ namespace WxHelper.Common
               
 
           };
-          return stv;
       }
 
       private int ConvertDateTimeInt(DateTime time)

@@ -19,11 +19,10 @@ namespace WxHelper.Common
       {
           // The token is fetched once here and never refreshed, so after it expires calls return
           // the "access_token超时" text.
-          TagHelper thp = new TagHelper()
+          return new TagHelper()
           {
               AccessToken = accessToken==null?Common.GetToken():accessToken
           };
-          return thp;
       }
 
       /// <summary>
