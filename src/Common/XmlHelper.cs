@@ -17,10 +17,9 @@ namespace WxHelper.Common
             xmldoc.Load(path);
             foreach (XmlNode xn in xmldoc.SelectNodes("//user"))
             {
-                XmlElement xe = (XmlElement)xn;
-                if (xe.FirstChild.InnerText == userid)
+                if (xn.FirstChild.InnerText == userid)
                 {
-                    xe.FirstChild.NextSibling.InnerText = datatype;
+                    xn.FirstChild.NextSibling.InnerText = datatype;
                 }
             }
             // The file is saved and true returned even when nothing matched.
