@@ -16,8 +16,7 @@ namespace WxHelper.Common
       /// </summary>
       public static string GetMsgResult(string msg)
       {
-          WxHelper.Model.SystemMsg sm = new Model.SystemMsg();
-          sm=JSONHelper.ParseFormJson<Model.SystemMsg>(msg);
+          WxHelper.Model.SystemMsg sm = JSONHelper.ParseFormJson<Model.SystemMsg>(msg);
           // errcode is tested against null, so a missing field and a present one behave
           // differently. A "0" reply with data of its own is returned whole; a bare "0" becomes
           // "请求成功" below.
