@@ -47,7 +47,7 @@ namespace WxHelper.Common
           TextMsg m = new TextMsg();
           m.content = Content;
           t.text = m;
-          t.msgtype = "text";
+          t.msgtype = MessageForPush.TextMsg;
           t.agentid = AgentID;
          t.safe = safe;
          mfph.Send(JSONHelper.GetJson(t));
